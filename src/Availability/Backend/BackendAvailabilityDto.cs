@@ -1,0 +1,33 @@
+using System;
+using IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Availability.ServerCertificateValidation;
+using Newtonsoft.Json;
+
+namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Availability.Backend
+{
+  public class BackendAvailabilityDto
+  {
+    /// <summary>
+    /// Unlike the frontend DTO, there is no string enum converter, so this serialises as its
+    /// number.
+    /// </summary>
+    public BackendAvailabilityType AvailabilityType { get; set; }
+
+    public Exception CheckError { get; set; }
+
+    /// <summary>
+    ///   The response body content of the api/info check request.
+    /// </summary>
+    [JsonIgnore]
+    public string CheckResponseContent { get; set; }
+
+    public ServerCertificateValidationResultDto ServerCertificateValidationResult { get; set; }
+
+    /// <summary>
+    /// CheckResponseContent is left out of this JSON.
+    /// </summary>
+    public override string ToString()
+    {
+      return JsonConvert.SerializeObject(this);
+    }
+  }
+}
