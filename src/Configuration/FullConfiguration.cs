@@ -56,7 +56,7 @@ namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Configurati
             }
             catch (Exception ex)
             {
-                logger.Error("cannot read config.js", ex);
+                logger.Error("cannot read config.json", ex);
             }
 
             try

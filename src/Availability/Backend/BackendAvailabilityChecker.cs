@@ -23,8 +23,6 @@ namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Availabilit
       // preset the type as unknown
       BackendAvailabilityType availabilityType = BackendAvailabilityType.Unknown;
       Exception checkError = null;
-
-      // Never assigned, so the result always carries null here.
       string checkResponseContent = null;
 
       HttpResponseMessage response = null;
@@ -41,7 +39,7 @@ namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Availabilit
             new HttpRequestMessage(HttpMethod.Get, backendCheckRequestUri),
             HttpCompletionOption.ResponseContentRead);
         }
-        catch(HttpRequestException hre) when(hre.InnerException?.InnerException is AuthenticationException)
+        catch(HttpRequestException hre) when(hre.InnerException is AuthenticationException || hre.InnerException?.InnerException is AuthenticationException)
         {
           availabilityType = BackendAvailabilityType.InvalidCertificate;
         }
@@ -65,6 +63,7 @@ namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Availabilit
 
       if(response != null)
       {
+        checkResponseContent = await response.Content.ReadAsStringAsync();
         if(response.IsSuccessStatusCode)
         {
           if(await IsHttpResponseMessageFromBackend(response))
@@ -76,7 +75,7 @@ namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Availabilit
             availabilityType = BackendAvailabilityType.ReceiverAvailableButNoBackend;
           }
         }
-        else if(IsServerCannotStart(await response.Content.ReadAsStringAsync()))
+        else if(IsServerCannotStart(checkResponseContent))
         {
           availabilityType = BackendAvailabilityType.ServerCannotStart;
         }

@@ -1,15 +1,13 @@
 using System;
 using IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Availability.ServerCertificateValidation;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 
 namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Availability.Backend
 {
   public class BackendAvailabilityDto
   {
-    /// <summary>
-    /// Unlike the frontend DTO, there is no string enum converter, so this serialises as its
-    /// number.
-    /// </summary>
+    [JsonConverter(typeof(StringEnumConverter))]
     public BackendAvailabilityType AvailabilityType { get; set; }
 
     public Exception CheckError { get; set; }

@@ -35,7 +35,7 @@ namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Availabilit
             new HttpRequestMessage(HttpMethod.Get, frontendUri),
             HttpCompletionOption.ResponseContentRead);
         }
-        catch(HttpRequestException hre) when(hre.InnerException?.InnerException is AuthenticationException)
+        catch(HttpRequestException hre) when(hre.InnerException is AuthenticationException || hre.InnerException?.InnerException is AuthenticationException)
         {
           availabilityType = FrontendAvailabilityType.InvalidCertificate;
         }

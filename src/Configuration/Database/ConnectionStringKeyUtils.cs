@@ -10,10 +10,6 @@ namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Configurati
   /// </summary>
   public static class ConnectionStringKeyUtils
   {
-    /// <summary>
-    /// ConnectTimeout has a constant but no entry here, so FromString("Connect Timeout") throws and
-    /// ToString(ConnectionStringKeyType.ConnectTimeout) throws as well.
-    /// </summary>
     private static readonly IDictionary<string, ConnectionStringKeyType> mapping = new Dictionary<string, ConnectionStringKeyType>
       {
         { DataSource, ConnectionStringKeyType.DataSource },
@@ -21,6 +17,7 @@ namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Configurati
         { IntegratedSecurity, ConnectionStringKeyType.IntegratedSecurity },
         { UserId, ConnectionStringKeyType.UserId },
         { Password, ConnectionStringKeyType.Password },
+        { ConnectTimeout, ConnectionStringKeyType.ConnectTimeout },
         { TrustedConnection, ConnectionStringKeyType.TrustedConnection }
       };
     public const string DataSource = "Data Source";
@@ -51,8 +48,7 @@ namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Configurati
     }
 
     /// <summary>
-    /// Needs exactly one mapping entry for the type; Unknown and ConnectTimeout have none and
-    /// throw.
+    /// Needs exactly one mapping entry for the type; Unknown has none and throws.
     /// </summary>
     public static string ToString(ConnectionStringKeyType connectionStringKeyType)
     {
