@@ -37,20 +37,20 @@ namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Utils
                 XDocument doc = XDocument.Load(reader);
 
                 // iterate all appender configs
-                foreach (XElement appenderConfig in doc.Element("log4net")?.Descendants("appender") ?? Enumerable.Empty<XElement>())
+                foreach (XElement appenderConfig in doc.Element(ConfigurationFileConstants.Log4NetConfig_Root)?.Descendants(ConfigurationFileConstants.Log4NetConfig_AppenderElementName) ?? Enumerable.Empty<XElement>())
                 {
                     // only file appenders are relevant
-                    string appenderTypeAttributeValue = appenderConfig.Attribute("type")?.Value;
+                    string appenderTypeAttributeValue = appenderConfig.Attribute(ConfigurationFileConstants.Log4NetConfig_AppenderTypeElementName)?.Value;
                     // This is a substring match, so any appender type whose name contains
                     // RollingFileAppender counts, including fully qualified type names.
                     if (appenderTypeAttributeValue != null && appenderTypeAttributeValue.Contains(ConfigurationFileConstants.Log4NetConfig_RollingFileAppenderName))
                     {
                         // there should only be one element "file" containing the "file" value, but we check all occurences for safety reasons
-                        foreach (XElement fileElement in appenderConfig.Descendants("file") ?? Enumerable.Empty<XElement>())
+                        foreach (XElement fileElement in appenderConfig.Descendants(ConfigurationFileConstants.Log4NetConfig_RollingFileAppenderFileElementName) ?? Enumerable.Empty<XElement>())
                         {
                             // File elements without a value attribute are skipped rather than
                             // treated as an error.
-                            string fileValueAttributeValue = fileElement.Attribute("value")?.Value;
+                            string fileValueAttributeValue = fileElement.Attribute(ConfigurationFileConstants.Log4NetConfig_RollingFileAppenderFileValue)?.Value;
                             if (fileValueAttributeValue != null)
                             {
                                 DirectoryInfo logFileDirectory = GetLogDirectoryFromLog4NetFileAppenderConfigurationString(fileValueAttributeValue);
