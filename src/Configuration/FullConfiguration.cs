@@ -346,11 +346,11 @@ namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Configurati
             }
 
             // read connectionstrings.config
-            string userConfigContent = await FileUtils.ReadAllTextAsync(connectionStringsConfig.FullName);
-            XDocument userConfigXmlDoc;
+            string connectionStringsConfigContent = await FileUtils.ReadAllTextAsync(connectionStringsConfig.FullName);
+            XDocument connectionStringsConfigXmlDoc;
             try
             {
-                userConfigXmlDoc = XDocument.Parse(userConfigContent);
+                connectionStringsConfigXmlDoc = XDocument.Parse(connectionStringsConfigContent);
             }
             catch (Exception ex)
             {
@@ -358,7 +358,7 @@ namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Configurati
                 return;
             }
 
-            XElement rootElement = userConfigXmlDoc.Element(ConfigurationFileConstants.ConnectionStringsConfig_Root);
+            XElement rootElement = connectionStringsConfigXmlDoc.Element(ConfigurationFileConstants.ConnectionStringsConfig_Root);
             IEnumerable<XElement> valueElements = rootElement?.Descendants() ?? Enumerable.Empty<XElement>();
 
             // we ignore all connection strings beside DefaultConnection
@@ -534,8 +534,8 @@ namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Configurati
             string fileContent = await FileUtils.ReadAllTextAsync(fileName);
 
             // serialize configuration to XDocument
-            XDocument userConfig = XDocument.Parse(fileContent);
-            XElement connectionStrings = userConfig.Element(ConfigurationFileConstants.ConnectionStringsConfig_Root);
+            XDocument connectionStringsConfig = XDocument.Parse(fileContent);
+            XElement connectionStrings = connectionStringsConfig.Element(ConfigurationFileConstants.ConnectionStringsConfig_Root);
             IEnumerable<XElement> addElements = connectionStrings?.Descendants() ?? Enumerable.Empty<XElement>();
 
             // we overwrite the DefaultConnection
@@ -560,7 +560,7 @@ namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Configurati
             }
 
             // write data to file
-            fileContent = userConfig.ToString();
+            fileContent = connectionStringsConfig.ToString();
             using (FileStream fileStream = new FileStream(fileName, FileMode.Create))
             {
                 using (StreamWriter writer = new StreamWriter(fileStream, Encoding.UTF8))
