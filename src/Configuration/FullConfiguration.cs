@@ -122,7 +122,7 @@ namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Configurati
             logger.Info("write config.json with imported backend uri");
 
             // rename config.js to avoid confusion
-            this.TimemasterWebInstallation.ConfigJs.MoveTo($@"{this.TimemasterWebInstallation.DeprecatedConfigJs}");
+            this.TimemasterWebInstallation.ConfigJs.MoveTo(this.TimemasterWebInstallation.DeprecatedConfigJs.FullName);
             logger.Info("renamed config.js to " + this.TimemasterWebInstallation.DeprecatedConfigJs.Name);
         }
 
