@@ -66,7 +66,8 @@ namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Availabilit
       // Any SslPolicyErrors flag, such as RemoteCertificateNameMismatch, makes the validation
       // fail.
       bool wasSuccessful = sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
-      ServerCertificateValidationResultDto serverCertificateValidationResultDto = new ServerCertificateValidationResultDto
+      // Overwritten on each callback, so only the most recent handshake is kept.
+      latestValidationResult = new ServerCertificateValidationResultDto
       {
         WasSuccessful = wasSuccessful,
         SslPolicyErrors = sslPolicyErrors,
@@ -74,10 +75,8 @@ namespace IXSALIA.TMWeb.ConfigurationTool.TimeMasterWebConfiguration.Availabilit
                             ?? Enumerable.Empty<X509ChainStatusForAvailabilityCheck>()
       };
 
-      // Overwritten on each callback, so only the most recent handshake is kept.
-      latestValidationResult = serverCertificateValidationResultDto;
       // Returning false makes the request fail, which the checkers map to InvalidCertificate.
-      return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
+      return wasSuccessful;
     }
 
     public void Dispose()
